@@ -4,7 +4,6 @@ using HarmonyLib;
 using ServerSync;
 using System.IO;
 using UnityEngine;
-using BepInEx.Bootstrap;
 
 namespace LockItUp
 {

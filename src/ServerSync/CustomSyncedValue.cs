@@ -8,6 +8,31 @@ using JetBrains.Annotations;
 
 namespace ServerSync;
 
+/// <summary>
+/// A value tagged by identifier, type and priority; this side owns it while its ConfigSync is the source of the
+/// values.
+/// </summary>
+[PublicAPI]
+internal abstract class CustomSyncedValueBase
+{
+  public readonly string Identifier;
+  public readonly System.Type Type;
+  public readonly int Priority;
+  public object? BoxedValue;
+  public object? LocalBaseValue;
+
+  private readonly ConfigSync configSync;
+  protected bool localIsOwner => configSync.IsSourceOfTruth;
+
+  protected CustomSyncedValueBase(ConfigSync configSync, string identifier, System.Type type, int priority)
+  {
+    this.configSync = configSync;
+    Identifier = identifier;
+    Type = type;
+    Priority = priority;
+  }
+}
+
 [PublicAPI]
 internal sealed class CustomSyncedValue<T> : CustomSyncedValueBase
 {
