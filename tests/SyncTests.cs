@@ -23,15 +23,18 @@ public class SyncTests
 		Host.Start();
 	}
 
-	private static string Hover()
+	/// <summary>What the action prints.</summary>
+	private static string Output(Action action)
 	{
 		StringWriter output = new();
 		TextWriter console = Console.Out;
 		Console.SetOut(output);
-		try { Host.Run("hover"); }
+		try { action(); }
 		finally { Console.SetOut(console); }
 		return output.ToString();
 	}
+
+	private static string Hover() => Output(() => Host.Run("hover"));
 
 	private static void BeServer(bool server) => ZNet.instance.m_uid = server ? ZNet.instance.m_serverUID : 2;
 
@@ -96,12 +99,8 @@ public class SyncTests
 
 		BeServer(false);
 		LockConfig.s_lockMaterialPrefab.Value = "Silver";
-		StringWriter log = new();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try { ZRoutedRpc.instance.HandleRPC(ZNet.instance.m_serverUID, c_sync, [new[] { "0.3.0", "0.3.0" }, values[1]]); }
-		finally { Console.SetOut(console); }
-		Assert.Contains("Error: LockItUp: this version is 0.2.3 (requiring at least 0.2.3 on the server), the server's is 0.3.0 (requiring at least 0.3.0)", log.ToString());
+		string log = Output(() => ZRoutedRpc.instance.HandleRPC(ZNet.instance.m_serverUID, c_sync, [new[] { "0.3.0", "0.3.0" }, values[1]]));
+		Assert.Contains("Error: LockItUp: this version is 0.2.3 (requiring at least 0.2.3 on the server), the server's is 0.3.0 (requiring at least 0.3.0)", log);
 		Assert.Contains("[$item_silver x3]", Hover());
 		BeServer(true);
 	}

@@ -77,12 +77,12 @@ internal class ConfigSync
     }
   }
 
-  /// <summary>False on a client while the server's values are in force.</summary>
-  public bool IsSourceOfTruth { get; private set; } = true;
-
   private readonly List<OwnConfigEntryBase> allConfigs = new();
   /// <summary>The server's values in force on this client, a line "section, key, value" for each entry.</summary>
   private string[]? serverValues;
+
+  /// <summary>False on a client while the server's values are in force.</summary>
+  public bool IsSourceOfTruth => serverValues == null;
   private bool applyingServerValues;
 
   private string RpcName => Name + " ConfigSync";
@@ -140,7 +140,6 @@ internal class ConfigSync
 
   private void ApplyServerValues()
   {
-    IsSourceOfTruth = false;
     applyingServerValues = true;
     foreach (string[] value in serverValues!.Select(v => v.Split('\t', 3)))
     {
@@ -155,7 +154,6 @@ internal class ConfigSync
 
   private void ResetToLocalValues()
   {
-    IsSourceOfTruth = true;
     serverValues = null;
     foreach (OwnConfigEntryBase entry in allConfigs.Where(c => c.LocalBaseValue != null))
     {
