@@ -5,10 +5,11 @@ using System.Threading;
 using BepInEx;
 using LockItUp;
 using ServerSync;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J9 and J10 in one hosted game in this process; the test's hand plays the other peer, switching this one
+/// J2's panel, J9 and J10 in one hosted game in this process; the test's hand plays the other peer, switching this one
 /// between server and client (ZNet.m_uid) and handing back what the server sent.
 /// </summary>
 public class SyncTests
@@ -37,6 +38,15 @@ public class SyncTests
 	private static string Hover() => Output(() => Host.Run("hover"));
 
 	private static void BeServer(bool server) => ZNet.instance.m_uid = server ? ZNet.instance.m_serverUID : 2;
+
+	[Fact]
+	public void J2_BuildingThePanelLeavesTheBundlesOtherPrefabsActive()
+	{
+		GameObject item = new("Item");
+		Assets.s_prefabs = [item, .. Assets.s_prefabs];
+		LockItUp.GUI.LockGUI.Init();
+		Assert.True(item.activeSelf);
+	}
 
 	[Fact]
 	public void J9_SavingTheCfgReloadsItOnTheServerOnly()

@@ -44,7 +44,7 @@ namespace LockItUp
 
         private void ReadConfigValues(object sender, FileSystemEventArgs e)
         {
-            if(!ZNet.instance.IsServer()) return;
+            if(ZNet.instance && !ZNet.instance.IsServer()) return;
             if (!File.Exists(Config.ConfigFilePath)) return;
 
             Config.Reload();

@@ -80,10 +80,10 @@ public class LockGUI
     {
         foreach (GameObject assetsSPrefab in Assets.s_prefabs)
         {
-            // Every prefab visited, up to and including the match, is deactivated, so the copy
-            // made by Instantiate also starts inactive.
-            assetsSPrefab.SetActive(false);
             if(assetsSPrefab.name != s_GUIprefabName) continue;
+            // Only the panel prefab is deactivated, so the copy made by Instantiate also starts
+            // inactive.
+            assetsSPrefab.SetActive(false);
             s_lockGUI = Object.Instantiate(assetsSPrefab);
             break;
         }
