@@ -217,7 +217,7 @@ namespace BepInEx.Configuration
 
 		internal void OnSettingChanged(ConfigEntryBase entry)
 		{
-			if (!m_reloading && m_entries.ContainsValue(entry)) Save();
+			if (!m_reloading) Save();
 			SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
 		}
 	}
