@@ -39,7 +39,7 @@ namespace LockItUp
 		   if(item != null) {
 			    Debug.Log("LockItUp :: Material Prefab '" + LockMaterialPrefabName() 
 					    + "' is not a valid item, resetting to default ("
-					    + (String)s_lockMaterialPrefab.DefaultValue
+					    + s_lockMaterialPrefab.DefaultValue
 					    + ")");
 
 		            ResetPrefab();

@@ -69,7 +69,7 @@ public class LockGUI
     /// The current digit for each part; index 0 is the most significant when packed. CodeUp,
     /// CodeDown and UnpackCode keep each value in 0..4.
     /// </summary>
-    private static int[] codeCell = new int[4];
+    private static int[] codeCell = new int[Settings.CodeSettings.c_codeLength];
     /// <summary>
     /// Unity's bool conversion of a GameObject makes a null or destroyed panel count as inactive
     /// before activeSelf is read.
@@ -78,13 +78,13 @@ public class LockGUI
 
     public static void Init()
     {
-        foreach (GameObject assetsSPrefab in Assets.s_prefabs)
+        foreach (GameObject prefab in Assets.s_prefabs)
         {
-            if(assetsSPrefab.name != s_GUIprefabName) continue;
+            if(prefab.name != s_GUIprefabName) continue;
             // Only the panel prefab is deactivated, so the copy made by Instantiate also starts
             // inactive.
-            assetsSPrefab.SetActive(false);
-            s_lockGUI = Object.Instantiate(assetsSPrefab);
+            prefab.SetActive(false);
+            s_lockGUI = Object.Instantiate(prefab);
             break;
         }
         // Keeps the panel across scene loads, so one Init is enough.
@@ -127,7 +127,7 @@ public class LockGUI
 
     public static void CodeUp(int cell)
     {
-        const int totalValues = 5;
+        const int totalValues = Settings.CodeSettings.c_numSymbols;
         // Wraps upward, for example 4 becomes (4 + 1) % 5 = 0.
         codeCell[cell] = (codeCell[cell] + 1) % totalValues;
         UpdateCells();
@@ -135,21 +135,21 @@ public class LockGUI
 
     public static void CodeDown(int cell)
     {
-        const int totalValues = 5;
+        const int totalValues = Settings.CodeSettings.c_numSymbols;
         // Wraps downward, so 0 becomes 4; the <= 0 test also sends any negative value to 4.
         codeCell[cell] = codeCell[cell] <= 0 ? totalValues-1 : codeCell[cell] - 1; 
         UpdateCells();
     }
     public static int PackCode()
     {
-        const int totalValues = 5;
+        const int totalValues = Settings.CodeSettings.c_numSymbols;
         // Base-5 with cell 0 most significant; cells 1,2,3,4 give 1*125 + 2*25 + 3*5 + 4 = 194,
         // and the full range is 0..624.
         return codeCell[0]*totalValues*totalValues*totalValues + codeCell[1]*totalValues*totalValues + codeCell[2]*totalValues + codeCell[3];
     }
     public static void UnpackCode(int packed)
     {
-        const int totalValues = 5;
+        const int totalValues = Settings.CodeSettings.c_numSymbols;
 
         // Fills from the last cell backwards by taking remainders; 194 gives 4, then 38 gives 3,
         // then 7 gives 2, then 1 gives 1. Only 0..624 round-trips exactly.
@@ -236,7 +236,7 @@ public class LockGUI
         // an unlocked one starts from its current code.
         if (s_activeContainer!.IsLocked())
         {
-            UnpackCode(0);
+            UnpackCode(s_defaultCode);
             s_doneButtonText!.text = "Unlock";
         }
         else
