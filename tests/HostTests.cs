@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-/// <summary>The jobs J1 to J8, each through a run of the host in example/ with the player's commands.</summary>
+/// <summary>The jobs, each through a run of the host in example/ with the player's commands.</summary>
 public class HostTests
 {
 	private const string c_lock = "give Silver 3\nuse LeftShift";
@@ -23,7 +23,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J1_StartWritesTheDefaultsAndReadsTheCfgFile()
+	public void StartWritesTheDefaultsAndReadsTheCfgFile()
 	{
 		string config = Run(null, "").Config;
 		Assert.Contains("## Prefab name of the material required for applying a lock\nLockMaterialPrefab = Silver\n", config);
@@ -35,7 +35,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J2_GameDataLoadsTheBundleAndResetsUnknownSettings()
+	public void GameDataLoadsTheBundleAndResetsUnknownSettings()
 	{
 		var (output, config) = Run("[Config]\nLockMaterialPrefab = Copper\nLockInteractKeyModifier = Foo\n", "hover");
 		Assert.Contains("Loaded 1 prefabs and 0 recipes from assetBundle lockitup", output);
@@ -45,7 +45,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J3_HoverTextShowsTheLockHintAndTheWard()
+	public void HoverTextShowsTheLockHintAndTheWard()
 	{
 		string output = Run(null, "hover\ngive Silver 3\nhover\nward\nhover").Output;
 		Assert.Contains("$piece_chest_wood ( $piece_container_empty )\n[<color=yellow><b>$KEY_Use</b></color>] $piece_container_open\n"
@@ -55,7 +55,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J4_PlacingALockTakesTheMaterial()
+	public void PlacingALockTakesTheMaterial()
 	{
 		string output = Run(null, "use LeftShift\n" + c_lock + "\ngive Silver 0\nhover").Output;
 		Assert.Contains("Missing materials\ninventory: $item_silver x3\n(sound sfx_build_hammer_metal)\ninventory: $item_silver x0\n", output);
@@ -63,7 +63,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J5_ThePanelLocksTheChestWithACode()
+	public void ThePanelLocksTheChestWithACode()
 	{
 		string output = Run(null, c_lock + "\nuse LeftShift\nup 1\ndown 2\ndown 3\nup 3\ndone\nhover\nuse\nuse LeftShift\nuse LeftShift\ngod\nuse").Output;
 		Assert.Contains("panel: [HUS] [FOR] [MAN] [DU] <Lock>; cursor None, camera off, controls off\n"
@@ -76,7 +76,7 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J6_TheRightCodeUnlocksAndAWrongOneIsLogged()
+	public void TheRightCodeUnlocksAndAWrongOneIsLogged()
 	{
 		string output = Run(null, c_lock + "\nuse LeftShift\nup 4\ndone\nuse LeftShift\ndone\nuse LeftShift\nup 4\ndone\nuse\nuse LeftShift").Output;
 		Assert.Contains("panel: [HUS] [FOR] [MAN] [DU] <Unlock>; cursor None, camera off, controls off\nUnlock failed\n"
@@ -86,14 +86,14 @@ public class HostTests
 	}
 
 	[Fact]
-	public void J7_RemovingALockedChestDropsTheMaterial()
+	public void RemovingALockedChestDropsTheMaterial()
 	{
 		Assert.Contains("on the ground: $item_silver x3\n", Run(null, c_lock + "\nremove").Output);
 		Assert.Contains("on the ground: nothing\n", Run(null, "remove").Output);
 	}
 
 	[Fact]
-	public void J8_ShutdownClosesThePanel()
+	public void ShutdownClosesThePanel()
 	{
 		Assert.EndsWith("<Lock>; cursor None, camera off, controls off\npanel closed; cursor Locked, camera on, controls on\n",
 			Run(null, c_lock + "\nuse LeftShift").Output);

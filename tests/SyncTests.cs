@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J2's panel, J9 and J10 in one hosted game in this process; the test's hand plays the other peer, switching this one
+/// The panel, the cfg reload and the config sync in one hosted game in this process; the test's hand plays the other peer, switching this one
 /// between server and client (ZNet.m_uid) and handing back what the server sent.
 /// </summary>
 public class SyncTests
@@ -40,7 +40,7 @@ public class SyncTests
 	private static void BeServer(bool server) => ZNet.instance.m_uid = server ? ZNet.instance.m_serverUID : 2;
 
 	[Fact]
-	public void J2_BuildingThePanelLeavesTheBundlesOtherPrefabsActive()
+	public void BuildingThePanelLeavesTheBundlesOtherPrefabsActive()
 	{
 		GameObject item = new("Item");
 		Assets.s_prefabs = [item, .. Assets.s_prefabs];
@@ -49,7 +49,7 @@ public class SyncTests
 	}
 
 	[Fact]
-	public void J9_SavingTheCfgReloadsItOnTheServerOnly()
+	public void SavingTheCfgReloadsItOnTheServerOnly()
 	{
 		BeServer(false);
 		File.WriteAllText(s_cfg, File.ReadAllText(s_cfg).Replace("Count = 3", "Count = 4"));
@@ -69,7 +69,7 @@ public class SyncTests
 	}
 
 	[Fact]
-	public void J10_TheServersValuesReachAClientUntilItLeaves()
+	public void TheServersValuesReachAClientUntilItLeaves()
 	{
 		BeServer(true);
 		LockConfig.s_lockMaterialPrefab.Value = "Iron";
@@ -100,7 +100,7 @@ public class SyncTests
 	}
 
 	[Fact]
-	public void J10_AClientBelowTheServersMinimumVersionTakesNothing()
+	public void AClientBelowTheServersMinimumVersionTakesNothing()
 	{
 		BeServer(true);
 		LockConfig.s_lockMaterialPrefab.Value = "Iron";
