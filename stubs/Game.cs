@@ -241,9 +241,7 @@ public class PrivateArea : MonoBehaviour
 		!s_allAreas.Any(a => a && Vector3.Distance(a.transform.position, point) <= a.m_radius + radius);
 }
 
-public class Character : MonoBehaviour { }
-
-public class Humanoid : Character
+public class Humanoid : MonoBehaviour
 {
 	private readonly Inventory m_inventory = new();
 	public Inventory GetInventory() => m_inventory;
